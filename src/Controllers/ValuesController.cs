@@ -155,19 +155,19 @@ namespace HandymanAPI.Controllers
                 db.SaveChanges();
 
                 Category C = new Category();
-                C.cid = h.handymanType.cid;
+                C.cid = cid;
                 C.hid = u.id;
 
                 db.Categories.Add(C);
                 db.SaveChanges();
 
 
-                var prices = db.Pricings.Where(p => p.cid == h.handymanType.cid && p.hid == 0).ToList();
+                var prices = db.Pricings.Where(p => p.cid == cid && p.hid == 0).ToList();
                 foreach (var p in prices)
                 {
                     Pricing P = new Pricing();
 
-                    P.cid = h.handymanType.cid;
+                    P.cid = cid;
                     P.hid = u.id;
                     P.sub_service = p.sub_service;
                     P.price = p.price;
