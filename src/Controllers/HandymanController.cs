@@ -83,7 +83,7 @@ namespace HandymanAPI.Controllers
             {
                 date = DateTime.Today.Date;
                 time = DateTime.Now.TimeOfDay;
-                var serviceRequest = db.ServiceBookings.Where(s => s.hid == id && s.status.Equals("Requested") || s.status.Equals("Scheduled") && s.date == date && s.time <= time).OrderByDescending(s => s.sid);
+                var serviceRequest = db.ServiceBookings.Where(s => s.hid == id && (s.status.Equals("Requested") || s.status.Equals("Scheduled") && s.date == date && s.time <= time)).OrderByDescending(s => s.sid);
                 var query = serviceRequest
                         .Join(db.Customers,
                             s => s.cid,
