@@ -9,7 +9,17 @@ namespace HandymanAPI.Areas.HelpPage.Controllers
     /// </summary>
     public class HelpController : Controller
     {
-        public HttpConfiguration Configuration = GlobalConfiguration.Configuration;
+        public HelpController()
+            : this(GlobalConfiguration.Configuration)
+        {
+        }
+
+        public HelpController(HttpConfiguration config)
+        {
+            Configuration = config;
+        }
+
+        public HttpConfiguration Configuration { get; private set; }
 
         public ActionResult Index()
         {
