@@ -38,15 +38,17 @@ namespace HandymanAPI.Stubs
     public class PostgresCommandDefinition : DbCommandDefinition
     {
         private readonly DbCommand sqlServerCommand;
+        private readonly string commandText;
 
         public PostgresCommandDefinition(DbCommand sqlServerCommand)
         {
             this.sqlServerCommand = sqlServerCommand;
+            commandText = Adapt(sqlServerCommand.CommandText);
         }
 
         public override DbCommand CreateCommand()
         {
-            var command = new NpgsqlCommand(Adapt(sqlServerCommand.CommandText));
+            var command = new NpgsqlCommand(commandText);
             foreach (DbParameter p in sqlServerCommand.Parameters)
             {
                 command.Parameters.Add(new NpgsqlParameter { ParameterName = p.ParameterName, DbType = p.DbType, Value = p.Value });
@@ -54,7 +56,7 @@ namespace HandymanAPI.Stubs
             return command;
         }
 
-        public static string Adapt(string sql)
+        private static string Adapt(string sql)
         {
             sql = Regex.Replace(sql.Replace("[dbo].", ""), @"\[([^\]]*)\]", "\"$1\"");
             sql = Regex.Replace(sql, @"^INSERT ", "INSERT INTO ");
