@@ -20,7 +20,7 @@ namespace HandymanAPI.Controllers
                 name = r.name,
                 image = r.image,
                 contact = r.contact,
-                rating = r.rating / r.bookings,
+                rating = r.bookings == 0 ? r.rating : r.rating / r.bookings,
                 cid = c.cid
             }).Join(db.HandymanTypes, r => r.cid, ht => ht.cid, (r, ht) => new
             {
@@ -265,7 +265,7 @@ namespace HandymanAPI.Controllers
                 cid = r.cid,
                 hName = h.name,
                 hImage = h.image,
-                hRating = h.rating / h.bookings,
+                hRating = h.bookings == 0 ? h.rating : h.rating / h.bookings,
                 hContact = h.contact
             }).Join(db.Customers, r => r.cid, c => c.id, (r, c) => new
             {
@@ -282,7 +282,7 @@ namespace HandymanAPI.Controllers
                 hContact = r.hContact,
                 cName = c.name,
                 cImage = c.image,
-                cRating = c.rating / c.bookings,
+                cRating = c.bookings == 0 ? c.rating : c.rating / c.bookings,
                 cContact = c.contact
             });
             return complaints;
@@ -332,7 +332,7 @@ namespace HandymanAPI.Controllers
                 {
                     id = h.id,
                     name = h.name,
-                    rating = h.rating / h.bookings,
+                    rating = h.bookings == 0 ? h.rating : h.rating / h.bookings,
                     image = h.image,
                     experience = h.experience,
                     contact = h.contact
@@ -434,7 +434,7 @@ namespace HandymanAPI.Controllers
                                {
                                    hid = h.id,
                                    name = h.name,
-                                   rating = h.rating / h.bookings,
+                                   rating = h.bookings == 0 ? h.rating : h.rating / h.bookings,
                                    experience = h.experience,
                                    contact = h.contact,
                                    cid = p.cid,

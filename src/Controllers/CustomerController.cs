@@ -49,7 +49,7 @@ namespace HandymanAPI.Controllers
                      join c in db.Categories on h.id equals c.hid
                      select new
                      {
-                         c.cid, hid = h.id, h.name, h.contact, rating = h.rating / h.bookings, h.range, h.image, latitude = h.lat, longitude = h.@long
+                         c.cid, hid = h.id, h.name, h.contact, rating = h.bookings == 0 ? h.rating : h.rating / h.bookings, h.range, h.image, latitude = h.lat, longitude = h.@long
                      } into r
                      join t in db.HandymanTypes.Where(ht => ht.name.Equals(category)) on r.cid equals t.cid
                      select new
@@ -208,7 +208,7 @@ namespace HandymanAPI.Controllers
             var SB = from s in db.ServiceBookings where s.cid == id && s.status == "Submitted"
                       join h in db.Handymen on s.hid equals h.id
                       select new
-                      { s.sid, hid = h.id, h.name, rating = (h.rating / h.bookings), bill = s.billAmount, h.image };
+                      { s.sid, hid = h.id, h.name, rating = (h.bookings == 0 ? h.rating : h.rating / h.bookings), bill = s.billAmount, h.image };
            
 
             return SB;

@@ -92,7 +92,7 @@ namespace HandymanAPI.Controllers
                             {
                                 s.sid,
                                 c.name,
-                                rating = c.rating / c.bookings,
+                                rating = c.bookings == 0 ? c.rating : c.rating / c.bookings,
                                 c.contact,
                                 lat = s.clat,
                                 @long = s.clong,
@@ -325,7 +325,7 @@ namespace HandymanAPI.Controllers
                 {
                     id = s.sid,
                     name = c.name,
-                    rating = c.rating / c.bookings,
+                    rating = c.bookings == 0 ? c.rating : c.rating / c.bookings,
                     bill = s.billAmount,
                     contact = c.contact,
                     image = c.image,

@@ -10,7 +10,7 @@ namespace HandymanAPI.Tests
         public void ManagesHandymen()
         {
             string category = AddCategory();
-            int id = SignUpHandyman(category);
+            int id = SignUpHandyman(category, bookings: 0);
             Assert.Equal(category, (string)Get("getAllHandyman").Single(h => (int)h["id"] == id)["category"]);
 
             Assert.Equal("Done", (string)Call("PUT", "rejectHandyman/" + id));

@@ -54,10 +54,10 @@ namespace HandymanAPI.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
-        protected static int SignUpCustomer(string email = null)
+        protected static int SignUpCustomer(string email = null, int bookings = 2)
         {
             email = email ?? Unique("c") + "@x";
-            Assert.Equal("Done", (string)Call("POST", "clientSignup", new { user = new { email, password = "pw" }, client = new { name = "Ann", rating = 8.0, bookings = 2 } }));
+            Assert.Equal("Done", (string)Call("POST", "clientSignup", new { user = new { email, password = "pw" }, client = new { name = "Ann", rating = 8.0, bookings } }));
             return (int)Get("login?email=" + email + "&password=pw")["id"];
         }
 
@@ -75,13 +75,13 @@ namespace HandymanAPI.Tests
             return Db().HandymanTypes.Single(t => t.name == name).cid;
         }
 
-        protected static int SignUpHandyman(string category, string email = null)
+        protected static int SignUpHandyman(string category, string email = null, int bookings = 3)
         {
             email = email ?? Unique("h") + "@x";
             Assert.Equal("Done", (string)Call("POST", "handymanSignup", new
             {
                 user = new { email, password = "pw" },
-                handyman = new { name = "Bob", available = true, rating = 9.0, bookings = 3 },
+                handyman = new { name = "Bob", available = true, rating = 9.0, bookings },
                 handymanType = new { name = category }
             }));
             return (int)Get("login?email=" + email + "&password=pw")["id"];

@@ -22,13 +22,14 @@ namespace HandymanAPI.Tests
         public void FindsOnlyAvailableHandymenOfTheCategory()
         {
             string category = AddCategory();
-            int on = SignUpHandyman(category), off = SignUpHandyman(category);
+            int on = SignUpHandyman(category), off = SignUpHandyman(category), unrated = SignUpHandyman(category, bookings: 0);
             SignUpHandyman(AddCategory());
             Call("POST", "OnAvailableChange", new { id = off, available = false });
 
-            var found = Get("getAvailableHandyman?category=" + category).Single();
-            Assert.Equal(on, (int)found["hid"]);
-            Assert.Equal(3.0, (double)found["rating"]);
+            var found = Get("getAvailableHandyman?category=" + category);
+            Assert.Equal(new[] { on, unrated }, found.Select(h => (int)h["hid"]).OrderBy(h => h));
+            Assert.Equal(3.0, (double)found.Single(h => (int)h["hid"] == on)["rating"]);
+            Assert.Equal(9.0, (double)found.Single(h => (int)h["hid"] == unrated)["rating"]);
         }
 
         [Fact]
@@ -79,7 +80,7 @@ namespace HandymanAPI.Tests
         public void GetsTheBillOnceSubmittedAndTheHistory()
         {
             string category = AddCategory();
-            int customer = SignUpCustomer(), sid = Book(customer, SignUpHandyman(category), category);
+            int customer = SignUpCustomer(), sid = Book(customer, SignUpHandyman(category, bookings: 0), category);
             Assert.Equal("Waiting", (string)Get("getBill?id=" + sid));
 
             Call("PUT", "generateBill/" + sid + "/4/200/200", new[] { new { sub_service = "Tap", price = 100, quantity = 2 } });

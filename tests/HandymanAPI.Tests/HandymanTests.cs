@@ -42,7 +42,7 @@ namespace HandymanAPI.Tests
         public void TakesARequestAndArrives()
         {
             string category = AddCategory();
-            int handyman = SignUpHandyman(category), sid = Book(SignUpCustomer(), handyman, category);
+            int handyman = SignUpHandyman(category), sid = Book(SignUpCustomer(bookings: 0), handyman, category);
 
             Assert.Equal(sid, (int)Get("OnNewRequest/" + handyman)["sid"]);
             Assert.Equal("Tap", (string)Get("getBookingDetails/" + sid).Single()["sub_service"]);
