@@ -65,6 +65,7 @@ namespace HandymanAPI.Controllers
         [HttpPost]
         public object OnRequestGenerate(ServiceBookingData sbd)
         {
+            var tx = db.Database.BeginTransaction();
             try
             {
                 ServiceBooking b = new ServiceBooking();
@@ -95,10 +96,12 @@ namespace HandymanAPI.Controllers
                     }
                 }
                 
+                tx.Commit();
                 return b;
             }
             catch(Exception e)
             {
+                tx.Rollback();
                 return e.Message;
             }
         }
@@ -107,6 +110,7 @@ namespace HandymanAPI.Controllers
         [HttpPost]
         public string GenerateScheduledRequest(ServiceBookingData sbd)
         {
+            var tx = db.Database.BeginTransaction();
             try
             {
                 ServiceBooking b = new ServiceBooking();
@@ -136,10 +140,12 @@ namespace HandymanAPI.Controllers
                     }
                 }
                 
+                tx.Commit();
                 return "Done";
             }
             catch (Exception e)
             {
+                tx.Rollback();
                 return e.Message;
             }
         }

@@ -224,6 +224,7 @@ namespace HandymanAPI.Controllers
         [HttpPut]
         public string GenerateBill([FromBody]List<BookingDetail> services, [FromUri]int id, [FromUri]float rating, [FromUri]int paid, [FromUri]int totalBill)
         {
+            var tx = db.Database.BeginTransaction();
             try
             {
                 var booking = db.ServiceBookings.Where(sb => sb.sid == id).FirstOrDefault();
@@ -302,11 +303,13 @@ namespace HandymanAPI.Controllers
                 cus1.bookings = cus1.bookings + 1;
                 cus1.rating = cus1.rating + rating ;
                 db.SaveChanges();
+                tx.Commit();
 
                 return "Submitted";
             }
             catch (Exception ex)
             {
+                tx.Rollback();
                 return ex.Message;
             }
         }

@@ -42,6 +42,11 @@ namespace HandymanAPI.Tests
             Assert.Equal("Waiting for response", (string)Get("GetRequestResponse/" + sid));
             Assert.Equal("On their way", (string)Get("Arrived/" + sid));
             Assert.Equal("Bob", (string)Get("getBookedHandyman/" + handyman)["name"]);
+
+            var line = new { sub_service = "Tap", price = 100, quantity = 1 };
+            var failed = Call("POST", "OnRequestGenerate", new { sb = new { cid = customer, hid = handyman, type = category }, ss = new[] { line, line } });
+            Assert.Equal(JTokenType.String, failed.Type);
+            Assert.Equal(1, Db().ServiceBookings.Count(s => s.cid == customer));
         }
 
         [Fact]
