@@ -46,7 +46,7 @@ namespace HandymanAPI.Controllers
         [HttpGet]
         public object GetNewlyRegisterHandyman()
         {
-            var handyman = (from u in db.Users where u.status == false select u).Join(db.Handymen, u => u.id, h => h.id, (u, h) => new
+            var handyman = (from u in db.Users where u.status == false && u.block != true select u).Join(db.Handymen, u => u.id, h => h.id, (u, h) => new
             {
                 id = h.id,
                 name = h.name,

@@ -38,7 +38,7 @@ namespace HandymanAPI.Controllers
         public object Get(string email, string password)
         {
 
-            User user = db.Users.Where(u => u.email.Equals(email) && u.password.Equals(password)).FirstOrDefault();
+            User user = db.Users.Where(u => u.email.Equals(email) && u.password.Equals(password) && u.block != true).FirstOrDefault();
             if (user != null)
             {
                 if (user.type == "Client")
@@ -76,7 +76,7 @@ namespace HandymanAPI.Controllers
 
                 if (user.type=="Admin")
                 {
-                    return user;
+                    return new { user.id, user.email, user.type, user.status, user.block };
                 }
 
             }
@@ -92,7 +92,7 @@ namespace HandymanAPI.Controllers
                 Customer c1 = new Customer();
                 User u = new User();
 
-                u.id = db.Users.Count() + 1;
+                u.id = (db.Users.Max(x => (int?)x.id) ?? 0) + 1;
                 u.email = c.user.email;
                 u.password = c.user.password;
                 u.type = "Client";
@@ -131,11 +131,11 @@ namespace HandymanAPI.Controllers
                 Handyman h1 = new Handyman();
                 User u = new User();
 
-                u.id = db.Users.Count() + 1;
+                u.id = (db.Users.Max(x => (int?)x.id) ?? 0) + 1;
                 u.email = h.user.email;
                 u.password = h.user.password;
                 u.type = "Handyman";
-                u.status = true;
+                u.status = false;
                 u.block = false;
                 db.Users.Add(u);
                 db.SaveChanges();

@@ -19,6 +19,10 @@ namespace HandymanAPI.Tests
             Assert.Equal(JTokenType.Null, Get("login?email=" + email + "&password=wrong").Type);
             Assert.Equal("User already exists.", (string)Call("POST", "clientSignup", new { user = new { email, password = "pw" }, client = new { name = "Ann" } }));
             Assert.Equal("Client", Db().Users.Single(u => u.id == id).type);
+
+            int next = SignUpCustomer();
+            Db().Database.ExecuteSqlCommand("DELETE FROM \"Users\" WHERE id = @p0", id);
+            Assert.True(SignUpCustomer() > next);
         }
 
         [Fact]
@@ -42,10 +46,12 @@ namespace HandymanAPI.Tests
         {
             var db = Db();
             string email = Unique("a") + "@x";
-            db.Users.Add(new User { id = db.Users.Count() + 1, email = email, password = "pw", type = "Admin" });
+            db.Users.Add(new User { id = db.Users.Max(u => u.id) + 1, email = email, password = "pw", type = "Admin" });
             db.SaveChanges();
 
-            Assert.Equal("Admin", (string)Get("login?email=" + email + "&password=pw")["type"]);
+            var profile = Get("login?email=" + email + "&password=pw");
+            Assert.Equal("Admin", (string)profile["type"]);
+            Assert.Null(profile["password"]);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace HandymanAPI.Tests
@@ -9,17 +10,19 @@ namespace HandymanAPI.Tests
         [Fact]
         public void ManagesHandymen()
         {
-            string category = AddCategory();
-            int id = SignUpHandyman(category, bookings: 0);
+            string category = AddCategory(), email = Unique("h") + "@x";
+            int id = SignUpHandyman(category, bookings: 0), rejected = SignUpHandyman(category, email);
             Assert.Equal(category, (string)Get("getAllHandyman").Single(h => (int)h["id"] == id)["category"]);
 
-            Assert.Equal("Done", (string)Call("PUT", "rejectHandyman/" + id));
             Assert.Contains(Get("getNewlyRegisteredHandyman"), h => (int)h["id"] == id);
             Assert.Equal("Done", (string)Call("PUT", "activateHandyman/" + id));
-            Assert.DoesNotContain(Get("getNewlyRegisteredHandyman"), h => (int)h["id"] == id);
-            Assert.True((bool)Get("getAllHandyman").Single(h => (int)h["id"] == id)["blocked"]);
-            Call("PUT", "blockUnblockHandyman/" + id);
-            Assert.False((bool)Get("getAllHandyman").Single(h => (int)h["id"] == id)["blocked"]);
+            Assert.Equal("Done", (string)Call("PUT", "rejectHandyman/" + rejected));
+            Assert.DoesNotContain(Get("getNewlyRegisteredHandyman"), h => (int)h["id"] == id || (int)h["id"] == rejected);
+            Assert.True((bool)Get("getAllHandyman").Single(h => (int)h["id"] == rejected)["blocked"]);
+            Assert.Equal(JTokenType.Null, Get("login?email=" + email + "&password=pw").Type);
+            Call("PUT", "blockUnblockHandyman/" + rejected);
+            Assert.False((bool)Get("getAllHandyman").Single(h => (int)h["id"] == rejected)["blocked"]);
+            Assert.Equal(rejected, (int)Get("login?email=" + email + "&password=pw")["id"]);
         }
 
         [Fact]

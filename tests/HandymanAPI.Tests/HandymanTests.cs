@@ -21,7 +21,10 @@ namespace HandymanAPI.Tests
         [Fact]
         public void ChecksTheAccountStatus()
         {
-            Assert.True((bool)Get("checkStatus?id=" + SignUpHandyman(AddCategory())));
+            int id = SignUpHandyman(AddCategory());
+            Assert.False((bool)Get("checkStatus?id=" + id));
+            Call("PUT", "activateHandyman/" + id);
+            Assert.True((bool)Get("checkStatus?id=" + id));
             Assert.False((bool)Get("checkStatus?id=0"));
         }
 
