@@ -492,5 +492,14 @@ namespace HandymanAPI.Controllers
         public void Delete(int id)
         {
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }
