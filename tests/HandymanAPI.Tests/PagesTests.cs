@@ -7,12 +7,21 @@ using System.Web.Mvc;
 using HandymanAPI.Areas.HelpPage;
 using HandymanAPI.Areas.HelpPage.Controllers;
 using HandymanAPI.Controllers;
+using HandymanAPI.Models;
 using Xunit;
 
 namespace HandymanAPI.Tests
 {
     public class PagesTests
     {
+        public PagesTests()
+        {
+            // The help page's HttpUtility makes Mono read configuration from System.Web's web
+            // configuration from then on, which has no connection string in a test: let EF read
+            // App.config first, whichever test runs first.
+            new HandymanDBEntities().Database.Initialize(false);
+        }
+
         [Fact]
         public void HomePageHasItsTitle()
         {
