@@ -37,10 +37,9 @@ namespace HandymanAPI.Controllers
         [HttpGet]
         public bool CheckStatus(int id)
         {
-            bool st = (from u in db.Users
-                      where u.id == id
-                      select u.status).FirstOrDefault() ?? default(bool);
-            return st;
+            return (from u in db.Users
+                    where u.id == id
+                    select u.status).FirstOrDefault() ?? false;
         }
 
         [Route("api/OnAvailableChange")]
