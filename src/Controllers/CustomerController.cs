@@ -171,8 +171,8 @@ namespace HandymanAPI.Controllers
                 db.SaveChanges();
 
                 Customer c = (from t in db.Customers where sb.cid == t.id select t).FirstOrDefault();
-                int b =(from t in db.Settings where t.id == 1 select t.amount).FirstOrDefault();
-                c.credit = c.credit - b;
+                int debt =(from t in db.Settings where t.id == 1 select t.amount).FirstOrDefault();
+                c.credit = c.credit - debt;
                 db.SaveChanges();
                 return "Done";
             }catch(Exception e)
@@ -291,9 +291,9 @@ namespace HandymanAPI.Controllers
             try
             {
 
-                Handyman h = (from handman in db.Handymen
-                              where handman.id == (from b in db.ServiceBookings where b.sid == id select b.hid).FirstOrDefault()
-                              select handman).FirstOrDefault();
+                Handyman h = (from handyman in db.Handymen
+                              where handyman.id == (from b in db.ServiceBookings where b.sid == id select b.hid).FirstOrDefault()
+                              select handyman).FirstOrDefault();
 
                 h.bookings = h.bookings + 1;
                 h.rating = h.rating + rating;

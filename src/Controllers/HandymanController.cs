@@ -159,8 +159,8 @@ namespace HandymanAPI.Controllers
                 booking.status = "Canceled";
                 db.SaveChanges();
                 var hand = db.Handymen.Where(h => h.id == booking.hid).FirstOrDefault();
-                var setting = db.Settings.Where(s => s.id == 1).Select(s => s.amount).FirstOrDefault();
-                hand.credit = hand.credit - setting;
+                var debt = db.Settings.Where(s => s.id == 1).Select(s => s.amount).FirstOrDefault();
+                hand.credit = hand.credit - debt;
                 db.SaveChanges();
                 return "Done";
             }
@@ -393,8 +393,8 @@ namespace HandymanAPI.Controllers
             try
             {
 
-                var er = db.Handymen.Where(h => h.id == id).FirstOrDefault();
-                er.range = range;
+                var handyman = db.Handymen.Where(h => h.id == id).FirstOrDefault();
+                handyman.range = range;
                 db.SaveChanges();
                 return "Done";
             }
